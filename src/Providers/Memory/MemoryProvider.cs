@@ -35,7 +35,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
         
         public override void CollectNewDataClasses(ProviderStateFile providerStateFile, IDataClassCollector dataClassColector)
         {
-            ProviderDataQuery mv1, mv2, mv3;
+            ProviderDataQuery pageFileUsage, operatingSystem, memoryArray;
             List<MemoryDataClass> allValues;
             MemoryDataClass memoryDataClass;
             
@@ -43,9 +43,9 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
             {
                 // All three queries are created before any value is read. A WMI failure here
                 // returns without calling CollectDataClasses.
-                mv2 = GetWmiOs();
-                mv1 = GetWmiPfu();
-                mv3 = GetWmiPma();
+                operatingSystem = GetWmiOs();
+                pageFileUsage = GetWmiPfu();
+                memoryArray = GetWmiPma();
             }
             catch (Exception iex)
             {
@@ -67,36 +67,36 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
 
                     // Only the first row of each query is read. A missing row leaves its fields at
                     // 0 or null. With several page files, only the first is kept.
-                    if (mv1.MoveNext())
+                    if (pageFileUsage.MoveNext())
                     {
-                        memoryDataClass.PageFile = mv1.ReadString("Name");
+                        memoryDataClass.PageFile = pageFileUsage.ReadString("Name");
                         // AllocatedBaseSize is already in megabytes and is stored unchanged.
-                        memoryDataClass.PageFileSpace = mv1.ReadLong("AllocatedBaseSize");
+                        memoryDataClass.PageFileSpace = pageFileUsage.ReadLong("AllocatedBaseSize");
                     }
 
-                    if (mv2.MoveNext())
+                    if (operatingSystem.MoveNext())
                     {
                         // Win32_OperatingSystem reports these values in kilobytes: 4194304 / 1024
                         // = 4096 MB.
-                        memoryDataClass.FreePhysical = (long)Math.Abs(mv2.ReadDouble("FreePhysicalMemory") / 1024d);
+                        memoryDataClass.FreePhysical = (long)Math.Abs(operatingSystem.ReadDouble("FreePhysicalMemory") / 1024d);
 
-                        memoryDataClass.TotalVirtual = (long)Math.Abs(mv2.ReadLong("TotalVirtualMemorySize") / 1024f);
-                        memoryDataClass.FreeVirtual = (long)Math.Abs(mv2.ReadLong("FreeVirtualMemory") / 1024f);
+                        memoryDataClass.TotalVirtual = (long)Math.Abs(operatingSystem.ReadLong("TotalVirtualMemorySize") / 1024f);
+                        memoryDataClass.FreeVirtual = (long)Math.Abs(operatingSystem.ReadLong("FreeVirtualMemory") / 1024f);
                     }
 
-                    if (mv3.MoveNext())
+                    if (memoryArray.MoveNext())
                     {
                         try
                         {
                             // MaxCapacityEx is tried first, then MaxCapacity. If both fail, 0 is
                             // used.
-                            memoryDataClass.MaxCapacity = mv3.ReadUint("MaxCapacityEx");
+                            memoryDataClass.MaxCapacity = memoryArray.ReadUint("MaxCapacityEx");
                         }
                         catch (Exception)
                         {
                             try
                             {
-                                memoryDataClass.MaxCapacity = mv3.ReadUint("MaxCapacity");
+                                memoryDataClass.MaxCapacity = memoryArray.ReadUint("MaxCapacity");
                             }
                             catch (Exception)
                             {
@@ -109,7 +109,7 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
 
                         // Not guarded. A failure here reaches the outer catch, and the whole
                         // snapshot is dropped.
-                        memoryDataClass.ErrorCorrection = MemoryUtil.GetMemoryErrorCorrectionMessage(mv3.ReadUint("MemoryErrorCorrection"));
+                        memoryDataClass.ErrorCorrection = MemoryUtil.GetMemoryErrorCorrectionMessage(memoryArray.ReadUint("MemoryErrorCorrection"));
                     }
 
                     
