@@ -47,10 +47,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
                 pageFileUsage = GetWmiPfu();
                 memoryArray = GetWmiPma();
             }
-            catch (Exception iex)
+            catch (Exception ex)
             {
-                var message = "Error while fetching values from WMI: " + iex.Message;
-                LOG.Warn(message, iex);
+                var message = "Error while fetching values from WMI: " + ex.Message;
+                LOG.Warn(message, ex);
                 LogWindowsEventWarning(message, WindowsEventCodes.WmiFailedError);
                 return;
             }
@@ -121,10 +121,10 @@ namespace IXVEVO.TouchpointAnalyticsClient.Providers.Memory
                     LOG.Error("Error parsing memory data: ", fex);
                     LogWindowsEventWarning("Error parsing memory data: " + fex.Message, WindowsEventCodes.MemoryProviderFormatError);
                 }
-                catch (Exception fex)
+                catch (Exception ex)
                 {
-                    LOG.Error("Error fetching Memory data: ", fex);
-                    LogWindowsEventWarning("Error parsing memory data: " + fex.Message, WindowsEventCodes.MemoryProviderUnknownError);
+                    LOG.Error("Error fetching Memory data: ", ex);
+                    LogWindowsEventWarning("Error parsing memory data: " + ex.Message, WindowsEventCodes.MemoryProviderUnknownError);
                 }
             }
 
